@@ -2,7 +2,7 @@ using UnityEngine;
 
 public class AudioTools  {
 
-	public static void PlayRandomSound(AudioSource audioSource, AudioClip[] clips, bool stopBeforePlay)
+	public static void PlayRandomSound(AudioSource audioSource, AudioClip[] clips, bool stopBeforePlay = false)
 	{
 		if (clips == null) return;
 		if (clips.Length == 0) return;

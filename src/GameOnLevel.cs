@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using UnityEngine;
  
 #endregion
-public enum ButtonPressed{none, pause, field, swExplosion, swFreeze, swGas}
 public class GameOnLevel : MonoBehaviour{
 #region Cached variables
 	public float basePosition

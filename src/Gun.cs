@@ -118,7 +118,7 @@ public class Gun : MonoBehaviour
 			// shot every 1/6 s.
 			if (Time.time - lastTimeShot > 1/fireRate/twoBarrelMult && aimed) 
 			{
-				audio.PlaySound(audio.clip);
+				AudioTools.PlaySound(audio, audio.clip);
 				
 				muzzleFlash[activeBarrel].transform.rotation = Quaternion.LookRotation(Vector3.forward, tapPosScreen - headPosScreen);
 				mfColors[activeBarrel].a = 1;
