@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using UnityEngine;
+using Object = UnityEngine.Object;
 
 /// <summary>
 /// The start: plays the engine's part. Loads scene 0, then runs frames on typed commands until
