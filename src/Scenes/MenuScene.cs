@@ -164,7 +164,7 @@ public static class MenuScene
 		elements.Add(Label("lbl_Credits", 72, 2, 26, 8, "Credits"));
 		for (int i = 1; i <= 4; i++)
 		{
-			elements.Add(Button("btn_Buy_" + i, 72, 12*i, 17, 10, (1000*i) + " credits", "OnBuyCredits"));
+			elements.Add(Button("btn_Buy_" + i, 72, 12*i, 17, 10, (5000*i) + " credits", "OnBuyCredits"));
 			elements.Add(Label("lbl_Buy_" + i, 90, 12*i, 8, 10, "-"));
 		}
 		elements.Add(Button("btn_CreditsClose", 48, 86, 25, 10, "Close", "OnCreditsClose"));
