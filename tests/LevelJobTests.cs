@@ -68,9 +68,9 @@ public class LevelJobTests : LevelTest
 	[Fact]
 	public void L1_TheLevelIsSetUpFromTheUpgrades()
 	{
-		StartLevel(1, ("Double", 1), ("LaserT", 2), ("Explosion", 1), ("Life", 2));
+		StartLevel(1, ("Double", 1), ("Push", 1), ("Fatal", 1), ("LaserT", 2), ("Explosion", 1), ("Life", 2));
 		Assert.Equal(2, game.gun.barrel.Length);
-		Assert.Equal((5f, 3f), (game.gun.damage, game.gun.fireRate));
+		Assert.Equal((5f, 3f, 0.1f, 5f), (game.gun.damage, game.gun.fireRate, game.gun.push, game.gun.fatalShotProb));
 		var towers = Private<Gun_LaserTower[]>(game, "LaserTowers");
 		Assert.Equal(2, towers.Length);
 		Assert.All(towers, t => Assert.Equal((4f, 0.5f), (t.damage, t.fireRate)));

@@ -119,6 +119,8 @@ namespace UnityEngine
 					}
 				}
 			}
+			// A trigger that turned its object off ends its contacts now, so a reuse at the same spot enters anew.
+			contacts.RemoveWhere(p => !p.Item1.Active || !p.Item2.Active);
 		}
 
 		public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask)
