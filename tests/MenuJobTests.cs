@@ -140,8 +140,10 @@ public class MenuJobTests : MenuTest
 			Host.Tap(50, 72.5f);
 		}
 		finally { Console.SetOut(stdout); }
-		Assert.Contains("OpenURL: market://details?id=com.welviro.ABD_lite", output.ToString());
-		Assert.Contains("OpenURL: market://details?id=com.welviro.ABD_full", output.ToString());
+		string[] urls = output.ToString().Split('\n').Where(line => line.StartsWith("OpenURL: market://details?id=")).ToArray();
+		Assert.Equal(2, urls.Length);
+		Assert.EndsWith("_lite", urls[0].Trim());
+		Assert.EndsWith("_full", urls[1].Trim());
 		Assert.False(Host.QuitRequested);
 		Host.Tap(50, 85.5f);
 		Assert.True(Host.QuitRequested);

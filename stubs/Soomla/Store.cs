@@ -8,23 +8,17 @@ namespace Soomla.Store
 {
 	public interface IStoreAssets
 	{
-		int GetVersion();
 		VirtualCurrency[] GetCurrencies();
-		VirtualGood[] GetGoods();
 		VirtualCurrencyPack[] GetCurrencyPacks();
-		VirtualCategory[] GetCategories();
-		NonConsumableItem[] GetNonConsumableItems();
 	}
 
 	public class VirtualItem
 	{
-		public string Name;
 		public string Description;
 		public string ItemId;
 
 		public VirtualItem(string name, string description, string itemId)
 		{
-			Name = name;
 			Description = description;
 			ItemId = itemId;
 		}
@@ -78,15 +72,9 @@ namespace Soomla.Store
 		}
 	}
 
-	public class VirtualGood : PurchasableVirtualItem
-	{
-		public VirtualGood(string name, string description, string itemId, PurchaseType purchaseType) : base(name, description, itemId, purchaseType) {}
-	}
+	public class VirtualGood {}
 
-	public class NonConsumableItem : PurchasableVirtualItem
-	{
-		public NonConsumableItem(string name, string description, string itemId, PurchaseType purchaseType) : base(name, description, itemId, purchaseType) {}
-	}
+	public class NonConsumableItem {}
 
 	public class VirtualCategory {}
 

@@ -181,7 +181,6 @@ namespace UnityEngine
 		public GameObject gameObject { get { return go; } }
 		public Transform transform { get { return go.transform; } }
 		public override string name { get { return go.name; } set { go.name = value; } }
-		public string tag { get { return go.tag; } set { go.tag = value; } }
 
 		public T GetComponent<T>() where T : Component { return go.GetComponent<T>(); }
 		public T[] GetComponents<T>() where T : Component { return go.GetComponents<T>(); }
@@ -198,7 +197,6 @@ namespace UnityEngine
 		public AudioSource audio { get { return go.audio; } }
 		public Collider collider { get { return go.collider; } }
 		public Rigidbody rigidbody { get { return go.rigidbody; } }
-		public Collider2D collider2D { get { return go.collider2D; } }
 		public ParticleSystem particleSystem { get { return go.particleSystem; } }
 	}
 
@@ -227,12 +225,11 @@ namespace UnityEngine
 	{
 		public void Invoke(string methodName, float time) { Host.AddInvoke(this, methodName, time); }
 		public void CancelInvoke() { Host.CancelInvoke(this, null); }
-		public void CancelInvoke(string methodName) { Host.CancelInvoke(this, methodName); }
 		public Coroutine StartCoroutine(IEnumerator routine) { return Host.StartCoroutine(this, routine); }
 		public void StopAllCoroutines() { Host.StopCoroutines(this); }
 	}
 
-	public enum Space { World, Self }
+	public enum Space { Self }
 
 	public sealed class Transform : Component
 	{
@@ -300,7 +297,6 @@ namespace UnityEngine
 		public Vector3 lossyScale { get { return parentT == null ? localScale : Vector3.Scale(parentT.lossyScale, localScale); } }
 		public Vector3 right { get { return rotation * Vector3.right; } }
 		public Vector3 up { get { return rotation * Vector3.up; } }
-		public Vector3 forward { get { return rotation * Vector3.forward; } }
 		public Transform root { get { return parentT == null ? this : parentT.root; } }
 		public Transform GetChild(int index) { return children[index]; }
 
@@ -325,8 +321,7 @@ namespace UnityEngine
 
 		public void Rotate(Vector3 axis, float angle, Space relativeTo = Space.Self)
 		{
-			if (relativeTo == Space.Self) localRotation = localRotation * Quaternion.AngleAxis(angle, axis);
-			else rotation = Quaternion.AngleAxis(angle, axis) * rotation;
+			localRotation = localRotation * Quaternion.AngleAxis(angle, axis);
 		}
 	}
 

@@ -52,12 +52,11 @@ namespace UnityEngine
 	public class BoxCollider2D : Collider2D
 	{
 		public Vector2 size = new Vector2(1, 1);
-		public Vector2 offset;
 
 		internal override Bounds WorldBounds()
 		{
 			Vector3 scale = transform.lossyScale;
-			return new Bounds(transform.position + Vector3.Scale(offset, scale), Collider.Abs(Vector3.Scale(size, scale)));
+			return new Bounds(transform.position, Collider.Abs(Vector3.Scale(size, scale)));
 		}
 	}
 

@@ -43,7 +43,6 @@ namespace UnityEngine
 
 	public class Renderer : Component
 	{
-		public bool enabled = true;
 		public int sortingLayerID;
 		public int sortingOrder;
 		Material shared;
