@@ -115,7 +115,7 @@ namespace UnityEngine
 
 		public static bool Toggle(Rect position, bool value, string text, GUIStyle style = null)
 		{
-			Host.AddControl("toggle", position, text);
+			Host.AddControl(value ? "toggle on" : "toggle", position, text);
 			return Clicked(position) ? !value : value;
 		}
 

@@ -174,7 +174,8 @@ namespace UnityEngine
 			List<string> texts = new List<string>();
 			foreach (GameObject go in objects)
 				if (!go.destroyed && go.activeInHierarchy)
-					foreach (TextMesh t in go.GetComponents<TextMesh>()) texts.Add(t.text ?? "");
+					foreach (TextMesh t in go.GetComponents<TextMesh>())
+						if (t.color.a > 0) texts.Add(t.text ?? "");
 			return texts;
 		}
 
