@@ -124,7 +124,7 @@ public class AutoPilot : MonoBehaviour
 						swTarget = e;
 						numOfSWtargetsShooting = enemiesInRadius.Count;
 					}
-					else if(enemiesInRadius.Count > numOfSWtargets)
+					else if(numOfSWtargetsShooting == 0 && enemiesInRadius.Count > numOfSWtargets)
 					{
 						swTarget = e;
 						numOfSWtargets = enemiesInRadius.Count;
@@ -164,7 +164,7 @@ public class AutoPilot : MonoBehaviour
 			// All three branches leave targetEnemy set, because closestEnemy passed the same
 			// check.
 			gun.target = targetEnemy.transform;
-			gun.StartShooting();
+			if(Time.time - swActionTime > 0.8f) gun.StartShooting();
         } 
 		
 		// If a nearer enemy comes within 15 of the gun, it takes priority over the boss.
@@ -172,7 +172,7 @@ public class AutoPilot : MonoBehaviour
 		{
 			targetEnemy = closestEnemy;
 			gun.target = targetEnemy.transform;
-			gun.StartShooting();
+			if(Time.time - swActionTime > 0.8f) gun.StartShooting();
 		} 
 		
 		if((targetEnemy != null) && !game.Enemies.Contains(targetEnemy))

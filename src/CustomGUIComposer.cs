@@ -235,12 +235,10 @@ public class CustomGUIComposer : MonoBehaviour {
 			if(gameAspect < bgrAspect)
 			{
 				rect.width = rect.height*bgrAspect;
-				// Both branches make the rect square.
-				rect.height = rect.width;				
 			}
 			else
 			{
-				rect.height = rect.width;				
+				rect.height = rect.width/bgrAspect;				
 			}
 			GUI.DrawTexture(rect, element.texture);
 		}

@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.IO;
+using System.Globalization;
 using System.Xml.XPath;
 using System.Text.RegularExpressions;
 
@@ -59,7 +60,7 @@ public class EquationParser {
 				tmp = Mathf.Min(parseMathString(parts[0]), parseMathString(parts[1]));
 			else if (operation == "Random")
 				tmp = Random.Range(parseMathString(parts[0]), parseMathString(parts[1]));
-			str = str.Substring(0, (int)startIndex - keyStr.Length) + tmp + str.Substring(endIndex + 2, str.Length - endIndex - 2);
+			str = str.Substring(0, (int)startIndex - keyStr.Length) + tmp.ToString(CultureInfo.InvariantCulture) + str.Substring(endIndex + 2, str.Length - endIndex - 2);
 		}
 		return str;
 	}

@@ -3,6 +3,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
  
 #endregion
@@ -432,7 +433,7 @@ public class GameOnLevel : MonoBehaviour{
 			wavesTemplate.EnemyWaves[i].enemyPrefab = Resources.Load<GameObject>(wavesTemplate.EnemyWaves[i].enemyType.ToString());
 			// Life comes from a text equation. "stage" is replaced first, then "life" with the
 			// prefab's base life. A value's own text must not contain these words.
-			wavesTemplate.EnemyWaves[i].enemyLife = EquationParser.parseMathString(waveMgr.enemyLifeEquation.Replace("stage", curStage.ToString()).Replace("life", wavesTemplate.EnemyWaves[i].enemyPrefab.GetComponent<Enemy>().life.ToString()));
+			wavesTemplate.EnemyWaves[i].enemyLife = EquationParser.parseMathString(waveMgr.enemyLifeEquation.Replace("stage", curStage.ToString()).Replace("life", wavesTemplate.EnemyWaves[i].enemyPrefab.GetComponent<Enemy>().life.ToString(CultureInfo.InvariantCulture)));
 
 			// Collects, per distinct prefab, the total count over all waves and the largest single
 			// wave, for sizing the pools.
@@ -462,7 +463,7 @@ public class GameOnLevel : MonoBehaviour{
 			for(int i = 0; i < bossTemplate.EnemyWaves.Count; i++)
 			{
 				bossTemplate.EnemyWaves[i].enemyPrefab = Resources.Load<GameObject>(bossTemplate.EnemyWaves[i].enemyType.ToString());
-				bossTemplate.EnemyWaves[i].enemyLife = EquationParser.parseMathString(waveMgr.enemyLifeEquation.Replace("stage", curStage.ToString()).Replace("life", bossTemplate.EnemyWaves[i].enemyPrefab.GetComponent<Enemy>().life.ToString()));
+				bossTemplate.EnemyWaves[i].enemyLife = EquationParser.parseMathString(waveMgr.enemyLifeEquation.Replace("stage", curStage.ToString()).Replace("life", bossTemplate.EnemyWaves[i].enemyPrefab.GetComponent<Enemy>().life.ToString(CultureInfo.InvariantCulture)));
 
 				int index = enemyPrefabsInCurWave.IndexOf(bossTemplate.EnemyWaves[i].enemyPrefab);
 				if(index == -1)
@@ -486,7 +487,7 @@ public class GameOnLevel : MonoBehaviour{
 			
 			// The boss is always the first wave of the boss template. Its life is recomputed with
 			// the boss equation after the loop has set the normal one.
-			bossTemplate.EnemyWaves[0].enemyLife = EquationParser.parseMathString(waveMgr.bossLifeEquation.Replace("stage", curStage.ToString()).Replace("life", bossTemplate.EnemyWaves[0].enemyPrefab.GetComponent<Enemy>().life.ToString()));
+			bossTemplate.EnemyWaves[0].enemyLife = EquationParser.parseMathString(waveMgr.bossLifeEquation.Replace("stage", curStage.ToString()).Replace("life", bossTemplate.EnemyWaves[0].enemyPrefab.GetComponent<Enemy>().life.ToString(CultureInfo.InvariantCulture)));
 		}
 		
 		txt_Waves.text = "WAVE:1/" + wavesTemplate.EnemyWaves.Count;
@@ -1170,7 +1171,7 @@ public class GameOnLevel : MonoBehaviour{
 
 			// Bonus equation takes the stage and the remaining life as a 0-1 fraction. Stage
 			// progress and money are saved only on a win.
-			levelBonus = Mathf.RoundToInt(EquationParser.parseMathString(waveMgr.levelBonusEq.Replace("stage", curStage.ToString()).Replace("life", (curPlayerLife/startPlayerLife).ToString())));
+			levelBonus = Mathf.RoundToInt(EquationParser.parseMathString(waveMgr.levelBonusEq.Replace("stage", curStage.ToString()).Replace("life", (curPlayerLife/startPlayerLife).ToString(CultureInfo.InvariantCulture))));
 			
 			player.SetStage(curStage+1);
 			player.SetMoney(player.money + levelBonus);

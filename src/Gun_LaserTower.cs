@@ -48,6 +48,7 @@ public class Gun_LaserTower : Gun
 		// Keeps its target until it is gone or leaves game.Enemies, then searches again.
 		if (targetEnemy == null || !game.Enemies.Contains(targetEnemy))
 		{
+			targetEnemy = null;
 			if (game.Enemies.Count != 0)
 			{
 				// Enemies 100 or more units away are never chosen.

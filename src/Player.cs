@@ -109,7 +109,7 @@ public class Player : MonoBehaviour
 		int  quality = curPlayerInstance.quality;
 		if (_curPlayerInstance != null)
 		{
-			DestroyImmediate(_curPlayerInstance);
+			DestroyImmediate(_curPlayerInstance.gameObject);
 			_curPlayerInstance = null;
 		}
 		// Wipes every PlayerPrefs key, not only this player's.

@@ -74,7 +74,7 @@ public class ShakeCamera : MonoBehaviour
 			return;
 		posSpeed = Random.insideUnitCircle.normalized * power;
 		// A weaker shake never replaces a stronger one still running.
-		if (curPosSpeed < posSpeed.magnitude)
+		if (Mathf.Abs(curPosSpeed) < posSpeed.magnitude)
 			ShakeCameraNow();
 	}
 }

@@ -727,7 +727,7 @@ public class UpgradeTreeGUIHandler : MonoBehaviour
                                     selectedProp.Math[0].measure;
                 }
 
-                if(selectedProp.maxLevel != 0 && selectedProp.level >= selectedProp.maxLevel){
+                if(selectedProp.maxLevel > 0 && selectedProp.level >= selectedProp.maxLevel){
                     if(selectedProp.GetValues(false).Length != 1){
                         upgradeMarketString = "\n<color=#00ee00ff>Max level achieved.</color>";
                     }else{

@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
+using System.Globalization;
 
 [System.Serializable]
 public class EnemyWave
@@ -161,9 +162,9 @@ public class WaveTemplatesMGR : MonoBehaviour
                 dEq = string.Copy(delayEquation);
             }
             // Replacements go in this order, so a name containing an earlier one (as "index" holds
-            // no other, but "stage" in "numOfWaves" does not) is substituted first; ToString uses
-            // the current culture's decimal separator.
-            nEq = nEq.Replace("stage", stage.ToString()).Replace("index", index.ToString()).Replace("t1", templatesToCount[templateIndex].t1.ToString()).Replace("t2", templatesToCount[templateIndex].t2.ToString()).Replace("k1", enemyWave.k1.ToString()).Replace("k2", enemyWave.k2.ToString()).Replace("k3", enemyWave.k3.ToString()).Replace("numOfWaves", templatesToCount[templateIndex].EnemyWaves.Count.ToString()).Trim();
+            // no other, but "stage" in "numOfWaves" does not) is substituted first; floats are written
+            // with the invariant culture's '.', which the parser reads.
+            nEq = nEq.Replace("stage", stage.ToString()).Replace("index", index.ToString()).Replace("t1", templatesToCount[templateIndex].t1.ToString(CultureInfo.InvariantCulture)).Replace("t2", templatesToCount[templateIndex].t2.ToString(CultureInfo.InvariantCulture)).Replace("k1", enemyWave.k1.ToString(CultureInfo.InvariantCulture)).Replace("k2", enemyWave.k2.ToString(CultureInfo.InvariantCulture)).Replace("k3", enemyWave.k3.ToString(CultureInfo.InvariantCulture)).Replace("numOfWaves", templatesToCount[templateIndex].EnemyWaves.Count.ToString()).Trim();
             // The first boss wave always has exactly one enemy.
             if (boss && index == 0)
                 enemyWave.N = 1;
@@ -172,7 +173,7 @@ public class WaveTemplatesMGR : MonoBehaviour
             
             // N is replaced last, after the other names, so its value is inserted only where a
             // bare N remains.
-            dEq = dEq.Replace("stage", stage.ToString()).Replace("index", index.ToString()).Replace("t1", templatesToCount[templateIndex].t1.ToString()).Replace("t2", templatesToCount[templateIndex].t2.ToString()).Replace("k1", enemyWave.k1.ToString()).Replace("k2", enemyWave.k2.ToString()).Replace("k3", enemyWave.k3.ToString()).Replace("numOfWaves", templatesToCount[templateIndex].EnemyWaves.Count.ToString()).Replace("N", enemyWave.N.ToString()).Trim();
+            dEq = dEq.Replace("stage", stage.ToString()).Replace("index", index.ToString()).Replace("t1", templatesToCount[templateIndex].t1.ToString(CultureInfo.InvariantCulture)).Replace("t2", templatesToCount[templateIndex].t2.ToString(CultureInfo.InvariantCulture)).Replace("k1", enemyWave.k1.ToString(CultureInfo.InvariantCulture)).Replace("k2", enemyWave.k2.ToString(CultureInfo.InvariantCulture)).Replace("k3", enemyWave.k3.ToString(CultureInfo.InvariantCulture)).Replace("numOfWaves", templatesToCount[templateIndex].EnemyWaves.Count.ToString()).Replace("N", enemyWave.N.ToString()).Trim();
             enemyWave.delay = EquationParser.parseMathString(dEq);
 
             // Totals are summed over all waves, e.g. N of 3 and 5 with delays 2 and 1.5 give 8

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using UnityEngine;
 using Xunit;
@@ -8,6 +9,7 @@ using Xunit;
 public abstract class EngineTest : IDisposable
 {
 	readonly string prefs = Path.GetTempFileName();
+	readonly CultureInfo culture = CultureInfo.CurrentCulture;
 
 	protected EngineTest()
 	{
@@ -26,5 +28,13 @@ public abstract class EngineTest : IDisposable
 		// Destroyed objects save on OnDestroy, so the scene goes before its prefs file.
 		Host.Reset();
 		File.Delete(prefs);
+		CultureInfo.CurrentCulture = culture;
+	}
+
+	protected static void UseCommaDecimals()
+	{
+		var comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+		comma.NumberFormat.NumberDecimalSeparator = ",";
+		CultureInfo.CurrentCulture = comma;
 	}
 }

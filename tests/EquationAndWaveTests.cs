@@ -58,6 +58,16 @@ public class EquationAndWaveTests : EngineTest
 	}
 
 	[Fact]
+	public void FractionsKeepTheirPointUnderACommaDecimalCulture()
+	{
+		var m = Manager();
+		m.WaveTemplates[0].EnemyWaves[0].k1 = 1.5f;
+		UseCommaDecimals();
+		Assert.Equal(3f, EquationParser.parseMathString("Max(0.5,1.5)*2"));
+		Assert.Equal(8, m.GetTemplatesForStage(5)[0].EnemyWaves[0].N);
+	}
+
+	[Fact]
 	public void StageBoundsAreInclusiveAndMinusOneIsOpen()
 	{
 		var m = Manager();

@@ -88,6 +88,21 @@ public class GUIComposerTests : EngineTest
 	}
 
 	[Fact]
+	public void BackgroundTextureCoversTheScreenKeepingItsAspect()
+	{
+		var bgr = El("bg", CustomGUIType.bgrTexture, 0, 0);
+		bgr.rect = new Rect(0, 0, 100, 100);
+		bgr.texture = new Texture2D(1, 1);
+		bgr.textureRect = new Rect(0, 0, 200, 100);
+		var c = Composer(null, bgr);
+		Host.Step();
+		Assert.Equal(new Rect(0, 0, 1600, 800), Host.Controls.Single(d => d.kind == "texture").rect);
+		c.Elements[0].textureRect = new Rect(0, 0, 100, 200);
+		Host.Step();
+		Assert.Equal(new Rect(0, 0, 1280, 2560), Host.Controls.Single(d => d.kind == "texture").rect);
+	}
+
+	[Fact]
 	public void SkinCopyIsScaledToTheScreenAndTheOriginalKept()
 	{
 		var skin = ScriptableObject.CreateInstance<GUISkin>();

@@ -254,6 +254,7 @@ public class LevelJobTests : LevelTest
 	[Fact]
 	public void L8_AWinShowsTheSummarySavesTheNextStageAndBonusAndATapReturns()
 	{
+		UseCommaDecimals();
 		StartLevel(1, ("LaserT", 2), ("LaserTPower", 10), ("LaserTReload", 10));
 		game.HitBase(25);
 		Assert.True(RunUntil(() => Shows("The base held!"), 60));
