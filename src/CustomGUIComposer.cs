@@ -350,8 +350,8 @@ public class CustomGUIComposer : MonoBehaviour {
 				// A font size of 0 means the default, so it is scaled from 16.
 				if (element.fontSize == 0) element.fontSize = Mathf.RoundToInt(16 * scale); else
 					element.fontSize = Mathf.RoundToInt (element.fontSize * scale);
-				Vector4 p = new Vector4((float)element.padding.left, (float)element.padding.right, (float)element.padding.top, (float)element.padding.bottom);
-				Vector4 m = new Vector4((float)element.margin.left, (float)element.margin.right, (float)element.margin.top, (float)element.margin.bottom);
+				Vector4 p = new Vector4(element.padding.left, element.padding.right, element.padding.top, element.padding.bottom);
+				Vector4 m = new Vector4(element.margin.left, element.margin.right, element.margin.top, element.margin.bottom);
 				p *= scale;
 				m *= scale;
 				element.padding = new RectOffset((int)p.x, (int)p.y, (int)p.z, (int)p.w);

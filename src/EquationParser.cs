@@ -30,12 +30,12 @@ public class EquationParser {
 	
 	private static string ReplaceLogic(string source, string operation) {
 		string keyStr = operation + "(";
-		string str = string.Copy(source);
+		string str = source;
 		// Each call is replaced by its evaluated value and the string is rescanned until none
 		// remain.
 		while (str.IndexOf(keyStr) != -1) {
-			int startIndex = (int)str.IndexOf(keyStr) + keyStr.Length;
-			int endIndex = (int)str.IndexOf(')', (int)startIndex) - 1;
+			int startIndex = str.IndexOf(keyStr) + keyStr.Length;
+			int endIndex = str.IndexOf(')', startIndex) - 1;
 			int length = endIndex - startIndex + 1;
 			int extraParentCount = 0;
 			string math = str.Substring(startIndex, length);
@@ -43,7 +43,7 @@ public class EquationParser {
 			// already passed, so nested calls stay whole.
 			while (math.Split('(').Length - 1 > extraParentCount) {
 				extraParentCount++;
-				endIndex = (int)str.IndexOf(')', (int)endIndex + 2) - 1;
+				endIndex = str.IndexOf(')', endIndex + 2) - 1;
 				length = endIndex - startIndex + 1;
 				math = str.Substring(startIndex, length);
 			}
@@ -60,7 +60,7 @@ public class EquationParser {
 				tmp = Mathf.Min(parseMathString(parts[0]), parseMathString(parts[1]));
 			else if (operation == "Random")
 				tmp = Random.Range(parseMathString(parts[0]), parseMathString(parts[1]));
-			str = str.Substring(0, (int)startIndex - keyStr.Length) + tmp.ToString(CultureInfo.InvariantCulture) + str.Substring(endIndex + 2, str.Length - endIndex - 2);
+			str = str.Substring(0, startIndex - keyStr.Length) + tmp.ToString(CultureInfo.InvariantCulture) + str.Substring(endIndex + 2, str.Length - endIndex - 2);
 		}
 		return str;
 	}

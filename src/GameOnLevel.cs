@@ -168,9 +168,8 @@ public class GameOnLevel : MonoBehaviour{
     /// </summary>
     Rect GetBoundsInScreenSpace(Transform obj)
 	{
-		Bounds coliderBounds = new Bounds();
 		// Starts from the first renderer's bounds, so an object with no child renderer fails here.
-		coliderBounds = obj.GetComponentInChildren<Renderer>().bounds;
+		Bounds coliderBounds = obj.GetComponentInChildren<Renderer>().bounds;
 		foreach( Renderer r in obj.GetComponentsInChildren<Renderer>()) coliderBounds.Encapsulate(r.bounds);
 		var v3BoxMin = GUICam.WorldToScreenPoint(new Vector3(coliderBounds.min.x, coliderBounds.max.y, 0));
 		var v3BoxMax = GUICam.WorldToScreenPoint(new Vector3(coliderBounds.max.x, coliderBounds.min.y, 0));
@@ -977,7 +976,6 @@ public class GameOnLevel : MonoBehaviour{
 	/// </summary>
 	void PrepearEemyGenerator()
 	{
-		float xOffset = 3.5f;
 		float xOffsetFromSrc = 2;
 		
 		Positions = new Vector3[enemiesInColumn * numOfColumns];
@@ -1113,8 +1111,6 @@ public class GameOnLevel : MonoBehaviour{
 	/// </summary>
 	IEnumerator Generator()
 	{
-		float xOffset = 3.5f;
-		
 		if(wavesTemplate != null)
 		{
 			for(int i = 0; i < wavesTemplate.EnemyWaves.Count; i++)

@@ -295,7 +295,7 @@ public class UpgradeTreeGUIHandler : MonoBehaviour
         audioSourseMusic.Play( );
         tapToSkip.gameObject.SetActive(false);
 
-        float screenRatio = ((float)Screen.width) / ((float)Screen.height);
+        float screenRatio = (float)Screen.width / Screen.height;
 
         // Установка показываемой стадии - флап либо меню карты
         if(player.stage == 41){

@@ -113,8 +113,7 @@ public class WaveTemplatesMGR : MonoBehaviour
             }
             if (add)
             {
-                int num = waves.IndexOf(wave);
-                CalcTemplateNs(num, stage, boss);
+                CalcTemplateNs(waves.IndexOf(wave), stage, boss);
                 retValue.Add(wave);
             }
         }
@@ -153,13 +152,13 @@ public class WaveTemplatesMGR : MonoBehaviour
             string nEq, dEq;
             if (boss)
             {
-                nEq = string.Copy(bossWaveEquation);
-                dEq = string.Copy(bossDelayEquation);
+                nEq = bossWaveEquation;
+                dEq = bossDelayEquation;
             }
             else
             {
-                nEq = string.Copy(waveEquation);
-                dEq = string.Copy(delayEquation);
+                nEq = waveEquation;
+                dEq = delayEquation;
             }
             // Replacements go in this order, so a name containing an earlier one (as "index" holds
             // no other, but "stage" in "numOfWaves" does not) is substituted first; floats are written
