@@ -16,72 +16,56 @@ public class SpriteBorderScale : MonoBehaviour {
 		sprites = transform.GetComponentsInChildren<Transform>();
 		
 		float minHeight;
-		Vector3 maxRightTop;
-		Vector3 minLeftBottom;
-		Vector3 minHMaxRT;
-		Vector3 minLBmaxV;
+		Vector3 bottomLeftMax;
+		Vector3 topLeftMin;
+		Vector3 bottomRightMin;
 		
 		
-		Transform BR = sprites[1];
+		Transform BL = sprites[1];
 		
 		
-		float Temp_x = 1f;
-		float Temp_y;
-		float Temp_z;
-		Vector3 tempV;
+		Vector3 scale;
 		
-		Temp_y = 1f;
-		Temp_z = 1f;
 		// Dividing by the root's lossy scale cancels the parent's scale, so corners keep their
 		// native size. For example, a root scale of 2 gives each corner a local scale of 0.5.
-		tempV = new Vector3(Temp_x / sprites[0].lossyScale.x, Temp_y / sprites[0].lossyScale.y, Temp_z / sprites[0].lossyScale.z);
+		scale = new Vector3(1f / sprites[0].lossyScale.x, 1f / sprites[0].lossyScale.y, 1f / sprites[0].lossyScale.z);
 		
-		sprites[4].localScale = tempV;
-		sprites[3].localScale = tempV;
-		sprites[2].localScale = tempV;
-		BR.localScale = tempV;
+		sprites[4].localScale = scale;
+		sprites[3].localScale = scale;
+		sprites[2].localScale = scale;
+		BL.localScale = scale;
 		
 		// Sprite pixel height divided by 100, the default pixels per unit. A 32 px edge sprite
 		// gives 0.32 world units.
 		minHeight = sprites[5].GetComponent<SpriteRenderer>().sprite.rect.height * 1 / 100f;
-		maxRightTop = sprites[0].InverseTransformPoint( sprites[1].renderer.bounds.max );
-		minLeftBottom = sprites[0].InverseTransformPoint( sprites[2].renderer.bounds.min );
+		bottomLeftMax = sprites[0].InverseTransformPoint( sprites[1].renderer.bounds.max );
+		topLeftMin = sprites[0].InverseTransformPoint( sprites[2].renderer.bounds.min );
 		
 		Transform Right = sprites[5];
-		Temp_x = 1f;
-		Temp_y = 1f;
-		Temp_z = 1f;
 		
 		// The side edges are stretched vertically to cover the gap between the corner bounds,
 		// measured in the root's local space.
-		tempV = new Vector3((Temp_x / sprites[0].lossyScale.x), 
-		((minLeftBottom.y - maxRightTop.y) / minHeight),  
-		(Temp_z / sprites[0].lossyScale.z));
+		scale = new Vector3((1f / sprites[0].lossyScale.x), 
+		((topLeftMin.y - bottomLeftMax.y) / minHeight),  
+		(1f / sprites[0].lossyScale.z));
 		
-		sprites[7].localScale = tempV;
-		Right.localScale = tempV;
+		sprites[7].localScale = scale;
+		Right.localScale = scale;
 		
 		
-		minHMaxRT = sprites[0].InverseTransformPoint(sprites[1].renderer.bounds.max);
-		minLBmaxV = sprites[0].InverseTransformPoint(sprites[4].renderer.bounds.min);
+		bottomRightMin = sprites[0].InverseTransformPoint(sprites[4].renderer.bounds.min);
 		
 		Transform Top = sprites[6];
 		// The top and bottom edges stretch to the horizontal gap between the corners. The same
 		// minHeight is used here, which assumes the edge sprites are square.
-		Temp_x = ((minLBmaxV.x - minHMaxRT.x) / minHeight);
-		Temp_y = 1f;
-		Temp_z = 1f;
-		tempV = new Vector3(Temp_x, Temp_y / sprites[0].lossyScale.y, Temp_z / sprites[0].lossyScale.z);
+		scale = new Vector3(((bottomRightMin.x - bottomLeftMax.x) / minHeight), 1f / sprites[0].lossyScale.y, 1f / sprites[0].lossyScale.z);
 		
-		sprites[8].localScale = tempV;
-		Top.localScale = tempV;
+		sprites[8].localScale = scale;
+		Top.localScale = scale;
 		
 		Transform Fill = sprites[9];
-		Temp_x = ((minLBmaxV.x - minHMaxRT.x) / minHeight);
-		Temp_y = ((minLeftBottom.y - maxRightTop.y) / minHeight);
-		Temp_z = 1f;
 		
 		// The fill uses both gaps, so it covers the space between all four corners.
-		Fill.localScale = new Vector3(Temp_x, Temp_y, Temp_z / sprites[0].lossyScale.z);
+		Fill.localScale = new Vector3(((bottomRightMin.x - bottomLeftMax.x) / minHeight), ((topLeftMin.y - bottomLeftMax.y) / minHeight), 1f / sprites[0].lossyScale.z);
 	}
 }
