@@ -203,7 +203,7 @@ public class GameOnLevel : MonoBehaviour{
 		// A fraction of 0 becomes 1, so the fire-rate multiply below leaves the base rate
 		// unchanged.
 		if (doubleShot == 0) doubleShot = 1;
-		gun.transform.position = new Vector3(ScreenPositions[0].x + randomPosOffset, (ScreenPositions[1].y - ScreenPositions[1].y) / 2, -5);
+		gun.transform.position = new Vector3(ScreenPositions[0].x + 0.4f, (ScreenPositions[1].y - ScreenPositions[1].y) / 2, -5);
 		gun.Init();
 		gun.damage = player.GetPropByName("Damage").GetValues()[0];
 		gun.fireRate = player.GetPropByName("FireRate").GetValues()[0] * doubleShot;
@@ -318,19 +318,19 @@ public class GameOnLevel : MonoBehaviour{
 		// Settings Up&Down borders
 		GameObject go = new GameObject();
 		BoxCollider bBorder = go.AddComponent<BoxCollider>();
-		bBorder.size = new Vector3(ScreenPositions[2].x - ScreenPositions[1].x, randomPosOffset, 2);
+		bBorder.size = new Vector3(ScreenPositions[2].x - ScreenPositions[1].x, 0.4f, 2);
 		bBorder.center = new Vector3(0, ScreenPositions[1].y + 0.2f);
 		bBorder.gameObject.layer = LayerMask.NameToLayer("Bullets_Explosions");
 		
 		GameObject go2 = new GameObject();
 		BoxCollider bBorder2 = go2.AddComponent<BoxCollider>();
-		bBorder2.size = new Vector3(ScreenPositions[2].x - ScreenPositions[1].x, randomPosOffset, 2);
+		bBorder2.size = new Vector3(ScreenPositions[2].x - ScreenPositions[1].x, 0.4f, 2);
 		bBorder2.center = new Vector3(0, ScreenPositions[0].y - 0.2f);
 		bBorder2.gameObject.layer = LayerMask.NameToLayer("Bullets_Explosions");
 		
 		GameObject go3 = new GameObject();
 		BoxCollider bBorder3 = go3.AddComponent<BoxCollider>();
-		bBorder3.size = new Vector3(randomPosOffset, ScreenPositions[1].y - ScreenPositions[0].y, 2);
+		bBorder3.size = new Vector3(0.4f, ScreenPositions[1].y - ScreenPositions[0].y, 2);
 		bBorder3.center = new Vector3(ScreenPositions[2].x + 0.2f, 0);
 		bBorder3.gameObject.layer = LayerMask.NameToLayer("Bullets_Explosions");
 
@@ -494,8 +494,8 @@ public class GameOnLevel : MonoBehaviour{
 		
 		generatorStartedTime = Time.time;
 		
-		// Listener volume is zero while the pools are filled and back to 1 at 483. The player's
-		// mute setting is applied only after that, at 533.
+		// Listener volume is zero while the pools are filled and back to 1 after them. The player's
+		// mute setting is applied only after that.
 		AudioListener.volume = 0f;
 		//Setting object's capacity
 		for(int i = 0; i < enemyPrefabsInCurWave.Count; i++)
@@ -553,7 +553,7 @@ public class GameOnLevel : MonoBehaviour{
 				float minR = sw.prefab.GetComponent<SW_Weapon>().radius;
 				// Ring radius grows with bomb count. With radius 1 and 5 bombs: 1 - 0.1 + 0.2*2 =
 				// 1.3.
-				float maxR = minR - minR*enemyYtoZCoef + 0.2f*minR*(sw.numOfBombs-3);
+				float maxR = minR - minR*0.1f + 0.2f*minR*(sw.numOfBombs-3);
 				
 				int numOfBombs_ = sw.numOfBombs;
 				// Above 4 bombs one slot is left out of the ring. It keeps its default zero
@@ -1217,9 +1217,9 @@ public class GameOnLevel : MonoBehaviour{
 				.SetEventCategory("Level_"+curStage.ToString("000"))
 				.SetEventAction(win ? "WIN" : "DEFEAT")
 				.SetEventValue(Mathf.RoundToInt(100 * curPlayerLife/startPlayerLife))
-                .SetCustomDimension(3, templIndex.ToString())
-				.SetCustomDimension(2, (Mathf.RoundToInt(100 * curPlayerLife/startPlayerLife)).ToString())
-				.SetCustomMetric(win?19:20, "1");
+                .SetCustomDimension(UpgradeTreeGUIHandler.mesu_template, templIndex.ToString())
+				.SetCustomDimension(UpgradeTreeGUIHandler.mesu_life, (Mathf.RoundToInt(100 * curPlayerLife/startPlayerLife)).ToString())
+				.SetCustomMetric(win ? UpgradeTreeGUIHandler.metr_wins : UpgradeTreeGUIHandler.metr_looses, "1");
 			analytics.LogEvent(eventt);
 		}catch{}
 		#endregion

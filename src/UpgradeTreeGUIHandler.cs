@@ -330,7 +330,7 @@ public class UpgradeTreeGUIHandler : MonoBehaviour
             buyCreditsWindow.enabled = false;
             mapGUI.enabled = false;
             mainMenuGUI.enabled = true;
-        }else if((player.stage - 1) % metr_looses == 0 && prevLevel != player.stage){
+        }else if((player.stage - 1) % 20 == 0 && prevLevel != player.stage){
             state = MainMenuState.showMap;
             StartCoroutine(ShowMap());
         }else{
@@ -353,15 +353,15 @@ public class UpgradeTreeGUIHandler : MonoBehaviour
         // The sector index is (stage - 1) / 20. Example: stage 45 gives index 2, so the path
         // cutout uses mapPathPercentage[2]. mapPathPercentage and map_Points need at least index +
         // 1 entries for the highest stage reached.
-        map_Path.renderer.material.SetFloat("_CutOut", mapPathPercentage[(player.stage - 1)/metr_looses]);
+        map_Path.renderer.material.SetFloat("_CutOut", mapPathPercentage[(player.stage - 1)/20]);
 
         // Earlier sector points start at 1 and are shown but fully transparent; point 0 and the
         // last point were already switched on above.
-        for(int i = 1; i < (player.stage - 1)/metr_looses; ++i){
+        for(int i = 1; i < (player.stage - 1)/20; ++i){
             map_Points[i].SetActive(true);
             map_Points[i].GetComponent<SpriteRenderer>().color = new Color(1.0f, 1.0f, 1.0f, 0.0f);
         }
-        map_Points[(player.stage - 1)/metr_looses].gameObject.SetActive(true);
+        map_Points[(player.stage - 1)/20].gameObject.SetActive(true);
 
 
 
@@ -369,8 +369,8 @@ public class UpgradeTreeGUIHandler : MonoBehaviour
         // sector, so ShowMap can grow them toward the current one. This needs index - 1 >= 0,
         // which holds because showMap needs stage >= 21 together with prevLevel being different.
         if(state == MainMenuState.showMap){
-            map_Path.renderer.material.SetFloat("_CutOut", mapPathPercentage[(player.stage - 1)/metr_looses - 1]);
-            map_Points[(player.stage - 1)/metr_looses - 1].GetComponent<SpriteRenderer>().color = new Color(1.0f, 1.0f, 1.0f, 1.0f);
+            map_Path.renderer.material.SetFloat("_CutOut", mapPathPercentage[(player.stage - 1)/20 - 1]);
+            map_Points[(player.stage - 1)/20 - 1].GetComponent<SpriteRenderer>().color = new Color(1.0f, 1.0f, 1.0f, 1.0f);
         }
 
         // The camera is sized so the visible width is always 20 world units (orthographic
@@ -550,12 +550,12 @@ public class UpgradeTreeGUIHandler : MonoBehaviour
     IEnumerator ShowMap()
     {
         Color c1 = new Color(1.0f, 1.0f, 1.0f, 1.0f);
-        SpriteRenderer sp1 = map_Points[(player.stage - 1)/metr_looses - 1].GetComponent<SpriteRenderer>();
+        SpriteRenderer sp1 = map_Points[(player.stage - 1)/20 - 1].GetComponent<SpriteRenderer>();
         sp1.color = c1;
         Color c2 = new Color(1.0f, 1.0f, 1.0f, 0.0f);
         // The point needs at least two SpriteRenderers in itself or its children, or indexing [1]
         // throws.
-        SpriteRenderer[] sp2 = map_Points[(player.stage - 1)/metr_looses].GetComponentsInChildren<SpriteRenderer>();
+        SpriteRenderer[] sp2 = map_Points[(player.stage - 1)/20].GetComponentsInChildren<SpriteRenderer>();
         sp2[0].color = c2;
         sp2[1].color = c2;
 
@@ -567,13 +567,13 @@ public class UpgradeTreeGUIHandler : MonoBehaviour
 
         while(flag){
             flag =  false;
-            if(t < mapPathPercentage[(player.stage - 1)/metr_looses]){
+            if(t < mapPathPercentage[(player.stage - 1)/20]){
                 t += 0.005f;
-                map_Path.renderer.material.SetFloat("_CutOut", Mathf.Min(mapPathPercentage[(player.stage - 1)/metr_looses], t));
+                map_Path.renderer.material.SetFloat("_CutOut", Mathf.Min(mapPathPercentage[(player.stage - 1)/20], t));
                 flag = true;
             }
 
-            if((player.stage - 1)/metr_looses - 1 != 0 && c1.a > 0.0f){
+            if((player.stage - 1)/20 - 1 != 0 && c1.a > 0.0f){
                 c1.a -= 0.1f;
                 sp1.color = c1;
                 flag = true;
@@ -588,7 +588,7 @@ public class UpgradeTreeGUIHandler : MonoBehaviour
             yield return new WaitForSeconds(0.04f);
         }
 
-        lvlDescriptionGUI.GetGUIElementByName("frm_lvlDescriptionWindow").text = Texts[(player.stage - 1)/metr_looses];
+        lvlDescriptionGUI.GetGUIElementByName("frm_lvlDescriptionWindow").text = Texts[(player.stage - 1)/20];
         ShowGUI(lvlDescriptionGUI, guiShowHideType.fromBottom);
     }
 
@@ -666,7 +666,7 @@ public class UpgradeTreeGUIHandler : MonoBehaviour
         c = traectory.renderer.material.color;
 
         while(c.a > 0.0f){
-            c.a -= menuShowSpeed / smooth;
+            c.a -= 0.05f / smooth;
             traectory.renderer.material.color = c;
             shipPoint.color = c;
             yield return new WaitForSeconds(0.01f);
