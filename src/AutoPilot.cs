@@ -14,7 +14,7 @@ public class AutoPilot : MonoBehaviour
 	public Enemy targetEnemy; 
     public Enemy closestEnemy;
     private Enemy kamikadzeEnemy;
-	private Enemy shootingEnemies;
+	private Enemy shootingEnemy;
 	private Enemy swTarget;
 	
     private SpecWeaponType[] swTypes = new SpecWeaponType[] { SpecWeaponType.Explosion, SpecWeaponType.Freeze, SpecWeaponType.Gas };
@@ -108,7 +108,7 @@ public class AutoPilot : MonoBehaviour
             }
 			if (e.GetComponent<Enemy_Shooting>())
             {
-                shootingEnemies = e;
+                shootingEnemy = e;
             }
 			if(game.SpecWeapons[swTypes[curSW]].isReady)
 			{
@@ -152,9 +152,9 @@ public class AutoPilot : MonoBehaviour
             {
                 targetEnemy = kamikadzeEnemy;
             }
-            else if ((shootingEnemies != null) && game.Enemies.Contains(shootingEnemies))
+            else if ((shootingEnemy != null) && game.Enemies.Contains(shootingEnemy))
             {
-                targetEnemy = shootingEnemies;
+                targetEnemy = shootingEnemy;
             }
             else if ((closestEnemy != null) && game.Enemies.Contains(closestEnemy))
             {

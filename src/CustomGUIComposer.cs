@@ -345,17 +345,17 @@ public class CustomGUIComposer : MonoBehaviour {
 		{			
 			float scale = h/450f;
 			skinCopy = (GUISkin)Instantiate(skin);
-			foreach(GUIStyle element in skinCopy.customStyles)
+			foreach(GUIStyle style in skinCopy.customStyles)
 			{
 				// A font size of 0 means the default, so it is scaled from 16.
-				if (element.fontSize == 0) element.fontSize = Mathf.RoundToInt(16 * scale); else
-					element.fontSize = Mathf.RoundToInt (element.fontSize * scale);
-				Vector4 p = new Vector4(element.padding.left, element.padding.right, element.padding.top, element.padding.bottom);
-				Vector4 m = new Vector4(element.margin.left, element.margin.right, element.margin.top, element.margin.bottom);
+				if (style.fontSize == 0) style.fontSize = Mathf.RoundToInt(16 * scale); else
+					style.fontSize = Mathf.RoundToInt (style.fontSize * scale);
+				Vector4 p = new Vector4(style.padding.left, style.padding.right, style.padding.top, style.padding.bottom);
+				Vector4 m = new Vector4(style.margin.left, style.margin.right, style.margin.top, style.margin.bottom);
 				p *= scale;
 				m *= scale;
-				element.padding = new RectOffset((int)p.x, (int)p.y, (int)p.z, (int)p.w);
-				element.margin = new RectOffset((int)m.x, (int)m.y, (int)m.z, (int)m.w);
+				style.padding = new RectOffset((int)p.x, (int)p.y, (int)p.z, (int)p.w);
+				style.margin = new RectOffset((int)m.x, (int)m.y, (int)m.z, (int)m.w);
 			}
 		}
 	}

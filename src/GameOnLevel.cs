@@ -119,7 +119,7 @@ public class GameOnLevel : MonoBehaviour{
 	[HideInInspector]
 	public LinkedList<Enemy>	Enemies;
 	
-	private Enemy closestEnemy;
+	private Enemy trailingEnemy;
 	[HideInInspector]
 	public Enemy bossEnemy;
 	
@@ -1040,16 +1040,16 @@ public class GameOnLevel : MonoBehaviour{
 			enemy.life = enemy.curLife = enemyWave.enemyLife;
 			Enemies.AddLast(enemy);
 			
-			// closestEnemy tracks the spawned enemy with the largest x, the farthest from the
+			// trailingEnemy tracks the spawned enemy with the largest x, the farthest from the
 			// base. The wave logic waits for it to enter the screen.
-			if(closestEnemy == null || !closestEnemy.gameObject.activeInHierarchy)
+			if(trailingEnemy == null || !trailingEnemy.gameObject.activeInHierarchy)
 			{
-				closestEnemy = enemy;
+				trailingEnemy = enemy;
 			}
 			
-			if(enemy.transform.position.x > closestEnemy.transform.position.x)
+			if(enemy.transform.position.x > trailingEnemy.transform.position.x)
 			{
-				closestEnemy = enemy;
+				trailingEnemy = enemy;
 			}
 		}
 	}
@@ -1096,7 +1096,7 @@ public class GameOnLevel : MonoBehaviour{
 		{
 			// The next wave is allowed once the trailing enemy has come within 3.5 of the right
 			// edge or is gone.
-			if(closestEnemy == null || !closestEnemy.gameObject.activeInHierarchy || closestEnemy.transform.position.x < ScreenPositions[2].x + xOffset )
+			if(trailingEnemy == null || !trailingEnemy.gameObject.activeInHierarchy || trailingEnemy.transform.position.x < ScreenPositions[2].x + xOffset )
 			{
 				readyToGenNextWave = true;
 				lastWaveTime = Time.time;
@@ -1117,7 +1117,7 @@ public class GameOnLevel : MonoBehaviour{
 			{
 				GenerateWave(wavesTemplate.EnemyWaves[i]);
 				txt_Waves.text = "WAVE:" + (i+1) + "/" + wavesTemplate.EnemyWaves.Count;
-				while(closestEnemy != null && closestEnemy.gameObject.activeInHierarchy && closestEnemy.transform.position.x > ScreenPositions[2].x + xOffset)
+				while(trailingEnemy != null && trailingEnemy.gameObject.activeInHierarchy && trailingEnemy.transform.position.x > ScreenPositions[2].x + xOffset)
 				{
 					yield return null;
 				}

@@ -27,13 +27,13 @@ public class UpgradeTreeGUIHandler : MonoBehaviour
         fromBottom
     }
 
-    private struct tmpStr
+    private struct GuiSlide
     {
         public CustomGUIComposer guiToUpdate;
         public guiShowHideType type;
         public Rect target;
 
-        public tmpStr(CustomGUIComposer guiToUpdate, guiShowHideType type, Rect target)
+        public GuiSlide(CustomGUIComposer guiToUpdate, guiShowHideType type, Rect target)
         {
             this.guiToUpdate = guiToUpdate;
             this.type = type;
@@ -68,7 +68,7 @@ public class UpgradeTreeGUIHandler : MonoBehaviour
                                        confirmPesetProgressGUI = null;
 
 
-    private List<tmpStr> GuisToUpdate = new List<tmpStr>();
+    private List<GuiSlide> GuisToUpdate = new List<GuiSlide>();
 
     private CustomGUIElement[] tutorials;
 
@@ -444,14 +444,14 @@ public class UpgradeTreeGUIHandler : MonoBehaviour
         // Each composer has at most one pending slide. An earlier show or hide for the same gui is
         // dropped so the newest request wins; the break is needed because the list is changed
         // during foreach.
-        foreach(tmpStr guiA in GuisToUpdate){
+        foreach(GuiSlide guiA in GuisToUpdate){
             if(guiA.guiToUpdate == gui){
                 GuisToUpdate.Remove(guiA);
                 break;
             }
         }
 
-        GuisToUpdate.Add(new tmpStr(gui, type, new Rect(0.0f, 0.0f, gui.Elements[0].rect.width, gui.Elements[0].rect.height)));
+        GuisToUpdate.Add(new GuiSlide(gui, type, new Rect(0.0f, 0.0f, gui.Elements[0].rect.width, gui.Elements[0].rect.height)));
     }
 
     /// <summary>
@@ -459,25 +459,25 @@ public class UpgradeTreeGUIHandler : MonoBehaviour
     /// to the off-screen side given by type, and UpdateGUIShowing disables it on arrival.
     /// </summary>
     private void HideGUI(CustomGUIComposer gui, guiShowHideType type = guiShowHideType.fromTop){
-        Rect currenRc;
+        Rect targetRect;
         if(type == guiShowHideType.fromTop){
-            currenRc = new Rect(0.0f, -gui.Elements[0].rect.height, gui.Elements[0].rect.width, gui.Elements[0].rect.height);
+            targetRect = new Rect(0.0f, -gui.Elements[0].rect.height, gui.Elements[0].rect.width, gui.Elements[0].rect.height);
         }else if(type == guiShowHideType.fromBottom){
-            currenRc = new Rect(0.0f, gui.Elements[0].rect.height, gui.Elements[0].rect.width, gui.Elements[0].rect.height);
+            targetRect = new Rect(0.0f, gui.Elements[0].rect.height, gui.Elements[0].rect.width, gui.Elements[0].rect.height);
         }else if(type == guiShowHideType.fromLeft){
-            currenRc = new Rect(-gui.Elements[0].rect.width, 0.0f, gui.Elements[0].rect.width, gui.Elements[0].rect.height);
+            targetRect = new Rect(-gui.Elements[0].rect.width, 0.0f, gui.Elements[0].rect.width, gui.Elements[0].rect.height);
         }else{
-            currenRc = new Rect(gui.Elements[0].rect.width, 0.0f, gui.Elements[0].rect.width, gui.Elements[0].rect.height);
+            targetRect = new Rect(gui.Elements[0].rect.width, 0.0f, gui.Elements[0].rect.width, gui.Elements[0].rect.height);
         }
 
-        foreach(tmpStr guiA in GuisToUpdate){
+        foreach(GuiSlide guiA in GuisToUpdate){
             if(guiA.guiToUpdate == gui){
                 GuisToUpdate.Remove(guiA);
                 break;
             }
         }
 
-        GuisToUpdate.Add(new tmpStr(gui, type, currenRc));
+        GuisToUpdate.Add(new GuiSlide(gui, type, targetRect));
     }
 
     /// <summary>
@@ -487,7 +487,7 @@ public class UpgradeTreeGUIHandler : MonoBehaviour
     /// on later frames.
     /// </summary>
     private void UpdateGUIShowing(){
-        foreach(tmpStr gui in GuisToUpdate){
+        foreach(GuiSlide gui in GuisToUpdate){
             // vel starts at zero on every call, so SmoothDamp keeps no velocity between frames;
             // each frame moves a fixed fraction of the remaining distance, set by menuShowSpeed
             // and the frame time.
@@ -561,28 +561,28 @@ public class UpgradeTreeGUIHandler : MonoBehaviour
 
         yield return new WaitForSeconds(1.0f);
 
-        bool flag = true;
+        bool changing = true;
 
         float t = map_Path.renderer.material.GetFloat("_CutOut");
 
-        while(flag){
-            flag =  false;
+        while(changing){
+            changing = false;
             if(t < mapPathPercentage[(player.stage - 1)/20]){
                 t += 0.005f;
                 map_Path.renderer.material.SetFloat("_CutOut", Mathf.Min(mapPathPercentage[(player.stage - 1)/20], t));
-                flag = true;
+                changing = true;
             }
 
             if((player.stage - 1)/20 - 1 != 0 && c1.a > 0.0f){
                 c1.a -= 0.1f;
                 sp1.color = c1;
-                flag = true;
+                changing = true;
             }
             if(c2.a < 1.0f){
                 c2.a += 0.1f;
                 sp2[0].color = c2;
                 sp2[1].color = c2;
-                flag = true;
+                changing = true;
             }
 
             yield return new WaitForSeconds(0.04f);
